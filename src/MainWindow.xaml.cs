@@ -207,6 +207,7 @@ namespace Launcher
 
                     if (aud.ShowDialog() == true)
                     {
+                        DarkenOverlay.Visibility = Visibility.Hidden;
                         try
                         {
                             lock (logLock)
@@ -229,6 +230,7 @@ namespace Launcher
                     }
                     else
                     {
+                        DarkenOverlay.Visibility = Visibility.Hidden;
                         lock (logLock)
                         {
                             Log("AutoUpdate: dialogResult false", MethodBase.GetCurrentMethod().Name);
@@ -2194,10 +2196,11 @@ namespace Launcher
                 {
                     if (!File.Exists(_vidBGFile))
                     {
-                        Assembly.GetExecutingAssembly().GetManifestResourceStream(@"Launcher.img.arthas.mp4").CopyTo(new FileStream(_vidBGFile, FileMode.Create));
+                        using FileStream vidBGStream = new FileStream(_vidBGFile, FileMode.Create);
+                        Assembly.GetExecutingAssembly().GetManifestResourceStream(@"Launcher.img.arthas.mp4").CopyTo(vidBGStream);
                     }
 
-                    arthasBGVid.Source = new Uri(_vidBGFile, UriKind.Relative);
+                    arthasBGVid.Source = new Uri(_vidBGFile, UriKind.Absolute);
 
                     arthasBGVid.Play();
                     arthasBGVid.Visibility = Visibility.Visible;
