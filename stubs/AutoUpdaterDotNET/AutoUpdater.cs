@@ -57,7 +57,7 @@ namespace AutoUpdaterDotNET
         {
             UpdateInfoEventArgs args = new UpdateInfoEventArgs
             {
-                InstalledVersion = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version
+                InstalledVersion = Assembly.GetEntryAssembly().GetName().Version
             };
 
             try
@@ -87,8 +87,7 @@ namespace AutoUpdaterDotNET
         /// </summary>
         public static bool DownloadUpdate(UpdateInfoEventArgs args)
         {
-            string fileName = Path.GetFileName(new Uri(args.DownloadURL).LocalPath);
-            string installerPath = Path.Combine(Path.GetTempPath(), string.IsNullOrEmpty(fileName) ? "update.exe" : fileName);
+            string installerPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(args.DownloadURL).LocalPath));
 
             using (HttpClient client = new HttpClient())
             using (Stream download = client.GetStreamAsync(args.DownloadURL).GetAwaiter().GetResult())
