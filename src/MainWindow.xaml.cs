@@ -877,14 +877,14 @@ namespace Launcher
                         }
                         if (driveLauncher.IsReady && driveLauncher.AvailableFreeSpace < maxFile)
                         {
-                            MessageBox.Show($"{HelpClasses.Utilities.Updater.DetectSize(maxFile)} {UIStrings.PART_SPACE_ON_DRIVE} {Environment.ProcessPath[0]}", UIStrings.GEN_ERROR
+                            MessageBox.Show(string.Format(UIStrings.PART_SPACE_ON_DRIVE, Environment.ProcessPath[0], maxFile), UIStrings.GEN_ERROR
                                 , MessageBoxButton.OK, MessageBoxImage.Error);
                             forceClose();
                         }
 
                         if (driveGame.IsReady && driveGame.AvailableFreeSpace < _totalBytes)
                         {
-                            MessageBox.Show($"{HelpClasses.Utilities.Updater.DetectSize(_totalBytes)} {UIStrings.PART_SPACE_ON_DRIVE} {_gPath[0]}.", UIStrings.GEN_ERROR, MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show(string.Format(UIStrings.PART_SPACE_ON_DRIVE, _gPath[0], _totalBytes), UIStrings.GEN_ERROR, MessageBoxButton.OK, MessageBoxImage.Error);
                             forceClose();
                         }
                     }
@@ -1819,7 +1819,7 @@ namespace Launcher
                 var freeSpace = new DriveInfo(_tempLocation);
                 if (freeSpace.IsReady && freeSpace.AvailableFreeSpace < _totalBytes * 2)
                 {
-                    throw new Exception($"{HelpClasses.Utilities.Updater.DetectSize(_totalBytes * 2)} {UIStrings.PART_SPACE_ON_DRIVE} {_tempLocation[0]}.");
+                    throw new Exception(string.Format(UIStrings.PART_SPACE_ON_DRIVE, _tempLocation[0], _totalBytes * 2));
                 }
 
                 using (FileStream fs =
