@@ -392,8 +392,9 @@ namespace Launcher
                 BackgroundWorker patches_md5Worker = new BackgroundWorker();
                 patches_md5Worker.WorkerReportsProgress = true;
                 patches_md5Worker.DoWork += patches_checkMD5s;
+                patches_md5Worker.RunWorkerCompleted += patches_WorkerCompleted;
                 patches_md5Worker.RunWorkerCompleted +=
-                    delegate { patches_startPatchesDownload(); };
+                    delegate (object s, RunWorkerCompletedEventArgs args) { if (args.Error == null) patches_startPatchesDownload(); };
                 patches_md5Worker.RunWorkerAsync();
             }
             else
@@ -408,8 +409,29 @@ namespace Launcher
             BackgroundWorker patches_worker = new BackgroundWorker();
             patches_worker.WorkerReportsProgress = true;
             patches_worker.DoWork += patches_UpdatePatches;
+            patches_worker.RunWorkerCompleted += patches_WorkerCompleted;
 
+            _tryNumber = 0;
             patches_worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Reports an error that stopped the checksum or patching worker and returns the window to
+        /// its ready state, as a failed patches.xml download does.
+        /// </summary>
+        private void patches_WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error == null) return;
+
+            lock (logLock)
+            {
+                Log("Patching: " + e.Error.ToString(), MethodBase.GetCurrentMethod().Name);
+            }
+            MessageBox.Show(UIStrings.UPDATE_ERRORS + "\n\n" + e.Error.Message,
+                UIStrings.GEN_ERROR, MessageBoxButton.OK, MessageBoxImage.Error);
+            AnyDownloads = false;
+            Dispatcher.Invoke(new MakeVisibleInvisible(DownloadCompleted), false);
+            updateTimer.Start();
         }
 
         private int patches_determineLocalPatchVersion()
@@ -933,7 +955,7 @@ namespace Launcher
 
                         try
                         {
-                            Stream receiveStream =
+                            using Stream receiveStream =
                                 patches_currentFileDownload.GetStream();
                             
                             lock (tempfileLock)
@@ -1965,7 +1987,7 @@ namespace Launcher
                 default:
                     MessageBoxResult retryResult = MessageBox.Show(UIStrings.WRONG_CLIENT_VER, UIStrings.GEN_ERROR, MessageBoxButton.OK, MessageBoxImage.Error);
                     TryToFindFolder(retryResult);
-                    break;
+                    return;
             }
 
             // Write current launcher settings to file for retrieval after update.
@@ -2224,6 +2246,7 @@ namespace Launcher
         System.Windows.Forms.NotifyIcon ni = null;
         private void MinimizeToSystemTray()
         {
+            ni?.Dispose();
             ni = new System.Windows.Forms.NotifyIcon
             {
                 Icon = new Icon(Application.GetResourceStream(new Uri("pack://application:,,,/img/icon.ico"))?.Stream ?? throw new NullReferenceException("No source for icon.ico")),

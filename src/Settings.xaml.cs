@@ -76,6 +76,7 @@ namespace Launcher
                     // The folder is applied only when no download is running and the value
                     // changed. A folder reset during a download is not taken over.
                     Properties.Settings.Default.GameFolder = Folder.Text;
+                    Properties.Settings.Default.Save();
                     MainWindow.FileSync();
                 }
                 // Disable / enable BG Video

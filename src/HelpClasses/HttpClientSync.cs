@@ -198,13 +198,10 @@ namespace Launcher.HelpClasses
                         response.EnsureSuccessStatusCode();
                         // FileShare.ReadWrite lets other handles open the file while it is being
                         // written.
-                        var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
+                        using var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
                         response.Content.ReadAsStream().CopyTo(fileStream);
                         fileStream.Close();
                     }
-
-                    return await this.BaseClient.GetStreamAsync(this.RequestUri);
-
                 });
 
                 response.Wait();

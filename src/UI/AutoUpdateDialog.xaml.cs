@@ -24,7 +24,7 @@ namespace Launcher.UI
 
         private void AutoUpdateDialog_window_Closing(object sender, CancelEventArgs e)
         {
-            webChangelog.CoreWebView2.Profile.ClearBrowsingDataAsync();
+            webChangelog.CoreWebView2?.Profile.ClearBrowsingDataAsync();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Launcher.UI
         {
             // Clears the web profile's browsing data on close. The task is not awaited, so closing
             // does not wait for it.
-            webChangelog.CoreWebView2.Profile.ClearBrowsingDataAsync();
+            webChangelog.CoreWebView2?.Profile.ClearBrowsingDataAsync();
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Launcher.HelpClasses;
 using Xunit;
@@ -12,6 +13,7 @@ namespace Launcher.Tests
 {
     /// <summary>
     /// HttpClientSync against a server on this machine: any path answers Body, /missing answers 404.
+    /// The server counts the requests it receives.
     /// </summary>
     public class HttpClientSyncTests : IDisposable
     {
@@ -19,6 +21,7 @@ namespace Launcher.Tests
 
         private readonly HttpListener listener = new HttpListener();
         private readonly string baseUrl;
+        private int requests;
 
         public HttpClientSyncTests()
         {
@@ -46,6 +49,7 @@ namespace Launcher.Tests
                 {
                     return;
                 }
+                Interlocked.Increment(ref requests);
 
                 if (context.Request.Url.AbsolutePath == "/missing")
                 {
@@ -85,7 +89,7 @@ namespace Launcher.Tests
         }
 
         [Fact]
-        public void DownloadToFile_WritesBody()
+        public void DownloadToFile_WritesBodyWithOneRequest()
         {
             string path = Path.GetTempFileName();
             try
@@ -93,6 +97,7 @@ namespace Launcher.Tests
                 new HttpClientSync(baseUrl + "v4/patches.xml").DownloadToFile(path);
 
                 Assert.Equal(Body, File.ReadAllText(path));
+                Assert.Equal(1, requests);
             }
             finally
             {
